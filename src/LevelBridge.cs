@@ -1,0 +1,10 @@
+using UnityEngine;
+namespace HideSeek
+{
+    /// <summary>
+    /// Empty component; it only marks bridge objects.
+    /// </summary>
+    public class LevelBridge : MonoBehaviour
+    {
+    }
+}
