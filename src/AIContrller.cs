@@ -6,7 +6,7 @@ using UnityEngine;
 namespace HideSeek
 {
     /// <summary>
-    /// Drives computer roles. Normal roles hide and wander. Any other RolePlayType hunts by queued
+    /// Drives computer roles. People roles hide and wander. Any other RolePlayType hunts by queued
     /// item events and periodic scans.
     /// </summary>
     public class AIContrller : RoleController
@@ -60,9 +60,9 @@ namespace HideSeek
         protected override void OnDisable()
         {
             base.OnDisable();
-            // Matches Init, which subscribes only non-Normal roles, so adds and removes stay
+            // Matches Init, which subscribes only non-People roles, so adds and removes stay
             // paired.
-            if (RolePlayType != RolePlayType.Normal)
+            if (RolePlayType != RolePlayType.People)
             {
                 EventUtil.RemoveListener(GameEventType.ItemEvent, ItemEvent);
             }
@@ -86,7 +86,7 @@ namespace HideSeek
         public override void Init(RolePlayType roleplayType)
         {
             base.Init(roleplayType);
-            if (roleplayType != RolePlayType.Normal)
+            if (roleplayType != RolePlayType.People)
             {
                 EventUtil.AddListener(GameEventType.ItemEvent, ItemEvent);
                 // Hunters start 0.5 slower. UpdateSkin replaces this with BossSpeed for a Boos.
@@ -118,14 +118,14 @@ namespace HideSeek
         protected override void StartGame(object obj)
         {
             base.StartGame(obj);
-            if (levelController.PlayerIsSeeker && RolePlayType == RolePlayType.Normal && RolePlayState != RolePlayState.Caught)
+            if (levelController.PlayerIsSeeker && RolePlayType == RolePlayType.People && RolePlayState != RolePlayState.Caught)
             {
                 HideInPlayerCamera();
             }
 
             // An existing wait of at least 0.1 s is kept. This means a GuideMove pause is not
             // overwritten.
-            if (RolePlayType != RolePlayType.Normal && _waitCool < 0.1f)
+            if (RolePlayType != RolePlayType.People && _waitCool < 0.1f)
             {
                 _waitCool = DataManager.Instance.WaitTime;
             }
@@ -233,7 +233,7 @@ namespace HideSeek
         public void ResetWay(bool isWait = true)
         {
             Vector3 targetPos;
-            if (RolePlayType == RolePlayType.Normal)
+            if (RolePlayType == RolePlayType.People)
             {
                 targetPos = levelController.GetFieldOfViewWall();
             }
@@ -274,7 +274,7 @@ namespace HideSeek
                 if (isWait)
                 {
                     hideTime = 0;
-                    if (RolePlayType == RolePlayType.Normal)
+                    if (RolePlayType == RolePlayType.People)
                     {
                         // The integer Range excludes its upper bound, so this is 2 seconds. Other
                         // roles get a float from 0 to 2.
@@ -352,7 +352,7 @@ namespace HideSeek
                 SetAnimState(AnimState.Idle);
                 return;
             }
-            if (RolePlayType != RolePlayType.Normal)
+            if (RolePlayType != RolePlayType.People)
             {
                 if (RolePlayState == RolePlayState.Warning && _warnSignRect.gameObject.activeSelf)
                 {
@@ -394,7 +394,7 @@ namespace HideSeek
                     curPathPointIndex++;
                 }else if (_nextPoint != Vector3.zero && Vector3.Distance(_nextPoint, transform.position) > 3f)
                 {
-                    if (RolePlayType == RolePlayType.Normal)
+                    if (RolePlayType == RolePlayType.People)
                     {
                         ResetWay();
                     }
@@ -431,7 +431,7 @@ namespace HideSeek
             {
                 // A hunter reached its event, so it drops that event and heads for the next. Other
                 // roles idle until resetHideTime, then pick a new spot.
-                if (RolePlayType != RolePlayType.Normal && (RolePlayState == RolePlayState.Search || RolePlayState == RolePlayState.Warning))
+                if (RolePlayType != RolePlayType.People && (RolePlayState == RolePlayState.Search || RolePlayState == RolePlayState.Warning))
                 {
                     if (_itemEvents.Count>0)
                     {
@@ -473,7 +473,7 @@ namespace HideSeek
                 }
             }
             base.SetRolePlayState(state);
-            if (RolePlayType != RolePlayType.Normal)
+            if (RolePlayType != RolePlayType.People)
             {
                 if (state == RolePlayState.Warning)
                 {
@@ -493,7 +493,7 @@ namespace HideSeek
         public override void SetSignRect(RectTransform warnRect, RectTransform seekerRect)
         {
             _warnSignRect = warnRect;
-            if (seekerRect && roleBaseType == RoleBaseType.AI && RolePlayType != RolePlayType.Normal)
+            if (seekerRect && roleBaseType == RoleBaseType.AI && RolePlayType != RolePlayType.People)
             {
                 seekerRect.GetComponent<SeekerSign>().Init(_transform);
             }

@@ -33,9 +33,9 @@ namespace HideSeek
 
         void OnCollisionEnter(Collision collision)
         {
-            // Only Villager contact raises a door alert, tagged with this door's id and position.
+            // Only a hider's contact raises a door alert, tagged with this door's id and position.
             if (collision.gameObject.GetComponent<RoleController>() &&
-                collision.gameObject.GetComponent<RoleController>().RolePlayType == RolePlayType.Villager)
+                collision.gameObject.GetComponent<RoleController>().RolePlayType == RolePlayType.People)
             {
                 EventUtil.SendMessage(GameEventType.ItemEvent, new ItemEventStruct(randomId, ItemEventType.Door, transform.position));
             }

@@ -105,7 +105,7 @@ namespace HideSeek
                 case ItemType.Cage:
                     // Needs SetLockPeople to have run before StartGame fires, otherwise lockPeople
                     // is null here.
-                    if (lockPeople.RoleBaseType == RoleBaseType.Locals)
+                    if (lockPeople.RoleBaseType == RoleBaseType.Player)
                     {
                         // Immediate destroy takes the cage out within this event dispatch rather
                         // than at frame end.
@@ -224,14 +224,14 @@ namespace HideSeek
             RoleController roleController = other.GetComponent<RoleController>();
             if (roleController)
             {
-                if (roleController.RoleBaseType == RoleBaseType.Locals)
+                if (roleController.RoleBaseType == RoleBaseType.Player)
                 {
-                    // Only the local role's pickup adds gold, but any Villager pickup raises an
+                    // Only the local role's pickup adds gold, but any People pickup raises an
                     // alert for the seekers.
                     GameManager.Instance.CurLevelCtrl.GetGold(DataManager.Instance.GoldCoin);  
                 }
 
-                if (roleController.RolePlayType == RolePlayType.Villager)
+                if (roleController.RolePlayType == RolePlayType.People)
                 {
                     EventUtil.SendMessage(GameEventType.ItemEvent, new ItemEventStruct(randomId, ItemEventType.Gold, transform.position));
                 }
@@ -251,11 +251,11 @@ namespace HideSeek
             RoleController roleController = other.GetComponent<RoleController>();
             if (roleController)
             {
-                if (roleController.RoleBaseType == RoleBaseType.Locals)
+                if (roleController.RoleBaseType == RoleBaseType.Player)
                 {
                     GameManager.Instance.CurLevelCtrl.GetGold(DataManager.Instance.GoldBrick);
                 }
-                if (roleController.RolePlayType == RolePlayType.Villager)
+                if (roleController.RolePlayType == RolePlayType.People)
                 {
                     EventUtil.SendMessage(GameEventType.ItemEvent, new ItemEventStruct(randomId, ItemEventType.Gold, transform.position));
                 }
@@ -350,7 +350,7 @@ namespace HideSeek
             var footPrint = effect.GetComponent<FootPrint>();
             bool isPeople = false;
             RoleController controller = targetTrans.GetComponent<RoleController>();
-            if(controller && controller.RolePlayType == RolePlayType.Villager)
+            if(controller && controller.RolePlayType == RolePlayType.People)
             {
                 isPeople = true;
             }
@@ -396,8 +396,8 @@ namespace HideSeek
             }
 
             var roleController = other.GetComponent<RoleController>();
-            // Only a Villager in Normal state can free a captive.
-            if(!roleController || roleController.RolePlayType != RolePlayType.Villager || roleController.RolePlayState != RolePlayState.Normal)
+            // Only a People role in Normal state can free a captive.
+            if(!roleController || roleController.RolePlayType != RolePlayType.People || roleController.RolePlayState != RolePlayState.Normal)
             {
                 return;
             }
@@ -411,7 +411,7 @@ namespace HideSeek
                 Destroy(gameObject);
                 return;
             }
-            if (roleController.RoleBaseType == RoleBaseType.Locals)
+            if (roleController.RoleBaseType == RoleBaseType.Player)
             {
                     PrefabsManager.Instance.CreateEffect(EffectType.GoldBrickRoll, transform.position, 3);
             }

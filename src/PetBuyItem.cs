@@ -127,7 +127,6 @@ namespace HideSeek
             {
                 Android_Unity_Ads.ShiPin_Id = 4;
                 Android_Unity_Ads.m_Android_Unity_Ads.ShiPinShow();
-                DataManager.Instance.UpdateGoldNum(-_petCfg.Price);
                 StartCoroutine(Countdown());
             }
             else

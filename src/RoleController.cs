@@ -165,11 +165,11 @@ namespace HideSeek
                 return true;
             }
 
-            // During Prepare only the player-type role may move. All others stand in the Facepalm
+            // During Prepare only the People roles may move. All others stand in the Facepalm
             // pose.
             if (levelController.GameState == LevelGameState.Prepare)
             {
-                if (RolePlayType == RolePlayType.Player)
+                if (RolePlayType == RolePlayType.People)
                 {
                     return true;
                 }
@@ -200,7 +200,7 @@ namespace HideSeek
             // 未进入被抓的状态
             RolePlayState = RolePlayState.Normal;
 
-            if (rolePlayType != RolePlayType.Player)
+            if (rolePlayType != RolePlayType.People)
             {
                 scanObj = Instantiate(PrefabsManager.Instance.scanPfb, transform, true);
                 scanObj.transform.localPosition = new Vector3(0, 0.1f, 0);
@@ -284,7 +284,7 @@ namespace HideSeek
                 _dustCoolTime = 2f;             // 给个默认的值，保证能进入_dustCoolTime<=0逻辑
                 _curDust.Play();
                 
-                if (RolePlayType == RolePlayType.Player)
+                if (RolePlayType == RolePlayType.People)
                 {
                     EventUtil.SendMessage(GameEventType.ItemEvent, new ItemEventStruct(randomId, ItemEventType.Dust, _transform.position));
                 }

@@ -41,7 +41,7 @@ namespace HideSeek
             var roleBuyCfgs = DataManager.Instance.PlayerData.Skins;
             var seletedId = DataManager.Instance.PlayerData.SkinId;
             var count = 0;
-            foreach (var peopleSkinCfg in PrefabsManager.Instance.PeopleConfigEntities)
+            foreach (var peopleSkinCfg in PrefabsManager.Instance.PeopleSkinCfgs)
             {
                 GameObject item = Instantiate(PrefabsManager.Instance.roleItemUIPfb);
                 // Passing false keeps the prefab's local values so the grid can lay the entry out.
