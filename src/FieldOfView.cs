@@ -38,12 +38,14 @@ namespace HideSeek
                     continue;
                 }
 
-                // GetCaught reports false even on a catch, so the state tells whether it took.
-                role.GetCaught();
-                if (isPlayer && role.RolePlayState == RolePlayState.Caught)
+                // Nobody is freed in a seeker round, so a free hider in the player's view is always
+                // caught; its gold comes first, as the last catch ends the round and saves the result.
+                if (isPlayer)
                 {
                     level.PlayerCaught();
                 }
+
+                role.GetCaught();
             }
 
             if (isPlayer)

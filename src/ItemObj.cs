@@ -417,7 +417,7 @@ namespace HideSeek
             }
 
             lockPeople.Rescued();
-            EventUtil.SendMessage(GameEventType.RescuedEvent, roleController);
+            EventUtil.SendMessage(GameEventType.RescuedEvent, lockPeople);
             AudioManager.Instance.PlayItemAudio(this);
             Destroy(gameObject);
         }

@@ -666,7 +666,7 @@ namespace HideSeek
             AIContrller nearest = null;
             foreach (var aIController in aiControllers)
             {
-                if (aIController.RolePlayType == RolePlayType.People)
+                if (aIController.RolePlayType == RolePlayType.People && aIController.RolePlayState == RolePlayState.Normal)
                 {
                     if (Vector3.Distance(aIController.transform.position, caughtPoint) <
                         DataManager.Instance.ObserveSenseDis)
