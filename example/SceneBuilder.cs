@@ -35,7 +35,11 @@ namespace HideSeek.Example
             prefabsManager.throughHaloPfb = Prefab("ThroughHalo");
             prefabsManager.scanPfb = CreateScanPrefab();
             prefabsManager.caughtItemUIPfb = CreateLabelPrefab("CaughtItem", typeof(Image));
-            prefabsManager.roleItemUIPfb = CreateRoleItemPrefab();
+            prefabsManager.roleItemUIPfb = CreateShopItemPrefab<RoleBuyItem>("RoleItem", (item, priceObj, priceLab) =>
+            {
+                item.priceObj = priceObj;
+                item.priceLab = priceLab;
+            });
             prefabsManager.peopleHideMaterial = NewMaterial("PeopleHide");
             prefabsManager.peopleAtlas = new SpriteAtlas();
             EngineHost.PackAtlas(prefabsManager.peopleAtlas, skinCfgs.Select(cfg => NewSprite(cfg.Name)).ToArray());
@@ -135,7 +139,11 @@ namespace HideSeek.Example
 
             var petListPanel = Panel<PetListPanel>(tf, "PetListPanel");
             petListPanel.itemGroup = Ui(petListPanel.transform, "ItemGroup").GetComponent<RectTransform>();
-            petListPanel.petItemUIPfb = CreatePetItemPrefab();
+            petListPanel.petItemUIPfb = CreateShopItemPrefab<PetBuyItem>("PetItem", (item, priceObj, priceLab) =>
+            {
+                item.PriceObj = priceObj;
+                item.PriceLab = priceLab;
+            });
 
             var settingPanel = Panel<SettingPanel>(tf, "SettingPanel");
             settingPanel.JoystickTrans = ui.variableJoystick.transform;
@@ -194,8 +202,7 @@ namespace HideSeek.Example
 
         private static GameObject CreateLabelPrefab(string name, params Type[] components)
         {
-            var prefab = new GameObject(name, typeof(RectTransform));
-            EngineHost.MakePrefab(prefab);
+            var prefab = Prefab(name, true);
             foreach (var component in components)
             {
                 prefab.AddComponent(component);
@@ -205,24 +212,15 @@ namespace HideSeek.Example
             return prefab;
         }
 
-        private static GameObject CreateRoleItemPrefab()
+        /// <summary>
+        /// A shop entry whose price label lies under its price object, so hiding the one hides the
+        /// other.
+        /// </summary>
+        private static GameObject CreateShopItemPrefab<T>(string name, Action<T, GameObject, Text> setPrice) where T : Component
         {
-            var prefab = new GameObject("RoleItem", typeof(RectTransform));
-            EngineHost.MakePrefab(prefab);
-            var item = prefab.AddComponent<RoleBuyItem>();
-            item.priceObj = Ui(prefab.transform, "PriceObj");
-            item.priceLab = Label(item.priceObj.transform, "PriceLab", "");
-            FillEmptyReferences(prefab);
-            return prefab;
-        }
-
-        private static GameObject CreatePetItemPrefab()
-        {
-            var prefab = new GameObject("PetItem", typeof(RectTransform));
-            EngineHost.MakePrefab(prefab);
-            var item = prefab.AddComponent<PetBuyItem>();
-            item.PriceObj = Ui(prefab.transform, "PriceObj");
-            item.PriceLab = Label(item.PriceObj.transform, "PriceLab", "");
+            var prefab = Prefab(name, true);
+            var priceObj = Ui(prefab.transform, "PriceObj");
+            setPrice(prefab.AddComponent<T>(), priceObj, Label(priceObj.transform, "PriceLab", ""));
             FillEmptyReferences(prefab);
             return prefab;
         }
@@ -476,9 +474,9 @@ namespace HideSeek.Example
             return root;
         }
 
-        private static GameObject Prefab(string name)
+        private static GameObject Prefab(string name, bool isUI = false)
         {
-            var prefab = new GameObject(name);
+            var prefab = isUI ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             EngineHost.MakePrefab(prefab);
             return prefab;
         }
