@@ -11,8 +11,6 @@ namespace HideSeek
     public class LevelBGCfg
     {
         [SerializeField]
-        public int Id;
-        [SerializeField]
         public int Type;
         [SerializeField]
         public string WallM;

@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
-        public static Object Load(string path) => Load(path, typeof(Object));
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             foreach (var (assetPath, asset) in _assets)
@@ -58,10 +56,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset() : this("")
-        {
-        }
-
         public TextAsset(string text)
         {
             this.text = text;
@@ -98,17 +92,16 @@ namespace UnityEngine
                 {
                     _file = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
                     _file = string.IsNullOrEmpty(_file) ? "playerprefs.json" : _file;
-                    _values = File.Exists(_file) ? JsonNode.Parse(File.ReadAllText(_file)).AsObject() : new JsonObject();
+                    var text = File.Exists(_file) ? File.ReadAllText(_file) : "";
+                    _values = string.IsNullOrWhiteSpace(text) ? new JsonObject() : JsonNode.Parse(text).AsObject();
                 }
 
                 return _values;
             }
         }
 
-        // Floats are written with a point or exponent, so that they read back as floats and ints as ints.
         private static T Get<T>(string key, T defaultValue) =>
-            Values[key] is JsonValue value && value.TryGetValue(out T result) &&
-            (typeof(T) != typeof(float) || value.ToJsonString().IndexOfAny(new[] { '.', 'E' }) >= 0) ? result : defaultValue;
+            Values[key] is JsonValue value && value.TryGetValue(out T result) ? result : defaultValue;
 
         private static void Set(string key, JsonNode value)
         {
@@ -118,28 +111,8 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
         public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
         public static void SetString(string key, string value) => Set(key, JsonValue.Create(value ?? ""));
         public static void SetInt(string key, int value) => Set(key, JsonValue.Create(value));
-        public static void SetFloat(string key, float value)
-        {
-            var text = value.ToString("R", CultureInfo.InvariantCulture);
-            Set(key, JsonNode.Parse(text.IndexOfAny(new[] { '.', 'E' }) < 0 ? text + ".0" : text));
-        }
-
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
 
         public static void Save()
         {
@@ -183,11 +156,6 @@ namespace UnityEngine
             var obj = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
             Overwrite(Parse(json), obj);
             return obj;
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            Overwrite(Parse(json), objectToOverwrite);
         }
 
         private static JsonElement Parse(string json)
@@ -386,38 +354,9 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class TooltipAttribute : Attribute
     {
         public TooltipAttribute(string tooltip)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class HeaderAttribute : Attribute
-    {
-        public HeaderAttribute(string header)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute
-    {
-        public RangeAttribute(float min, float max)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public RequireComponent(Type requiredComponent)
         {
         }
     }
@@ -432,12 +371,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    // Nothing uses it; it holds the namespace that the game's usings name.
     public sealed class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-        }
     }
 }
 

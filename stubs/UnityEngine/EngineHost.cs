@@ -132,8 +132,6 @@ namespace UnityEngine
 
         internal static void RemoveRoot(GameObject go) => _roots.Remove(go);
 
-        internal static int RootIndex(GameObject go) => _roots.IndexOf(go);
-
         private static List<GameObject> Hierarchy(GameObject root, bool activeOnly)
         {
             var list = new List<GameObject>();
@@ -473,8 +471,6 @@ namespace UnityEngine
             _invokes.Add(new Timer { Target = b, Method = method, Due = Time._time + time });
         }
 
-        internal static void CancelInvokes(MonoBehaviour b) => _invokes.RemoveAll(i => i.Target == (Object)b);
-
         private static void RunInvokes()
         {
             foreach (var invoke in _invokes.ToArray())
@@ -651,10 +647,6 @@ namespace UnityEngine
                     if (parent != null)
                     {
                         t.SetParent(parent, true);
-                        if (position != null)
-                        {
-                            t._localScale = s._localScale;
-                        }
                     }
                 }
             }
@@ -801,9 +793,7 @@ namespace UnityEngine
         internal static int _frameCount;
 
         public static float deltaTime => _deltaTime;
-        public static float fixedDeltaTime => _deltaTime;
         public static float time => (float)_time;
-        public static int frameCount => _frameCount;
     }
 
     public static class Input
@@ -822,8 +812,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message);
-
-        public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
 
         public static void LogError(object message) => Console.Out.WriteLine("Error: " + message);
 

@@ -75,9 +75,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
             EngineHost.Instantiate(original, null, false, position, rotation);
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            EngineHost.Instantiate(original, parent, false, position, rotation);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
@@ -87,9 +84,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Instantiate((Object)original, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation, parent);
 
         public static void Destroy(Object obj) => Destroy(obj, 0);
 
@@ -108,17 +102,6 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var result = new List<T>();
-            foreach (var found in EngineHost.FindAll(typeof(T)))
-            {
-                result.Add((T)found);
-            }
-
-            return result.ToArray();
-        }
     }
 
     public sealed class GameObject : Object
@@ -183,8 +166,6 @@ namespace UnityEngine
             }
         }
 
-        internal bool InPrefab => transform.root._gameObject._isPrefabRoot;
-
         // Whether its behaviours take part in the lifecycle, physics and Find.
         internal bool IsLive
         {
@@ -242,22 +223,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type) => _components.Find(type.IsInstanceOfType);
-
-        public T[] GetComponents<T>()
-        {
-            var result = new List<T>();
-            foreach (var c in _components)
-            {
-                if (c is T t)
-                {
-                    result.Add(t);
-                }
-            }
-
-            return result.ToArray();
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -298,19 +263,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t._parent)
-            {
-                if (t._gameObject.activeInHierarchy && t._gameObject.GetComponent<T>() is T found)
-                {
-                    return found;
-                }
-            }
-
-            return default;
-        }
-
         public void SendMessage(string methodName) => SendMessage(methodName, null);
 
         public void SendMessage(string methodName, object value)
@@ -347,15 +299,10 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
         public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -379,8 +326,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => _enabled && _gameObject.IsLive;
     }
 
     public class MonoBehaviour : Behaviour
@@ -392,13 +337,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
 
-        public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutines(this, routine);
-
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this, null);
-
         public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time);
-
-        public void CancelInvoke() => EngineHost.CancelInvokes(this);
 
         public static void print(object message) => Debug.Log(message);
     }

@@ -86,34 +86,12 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        private Vector3 _center;
-        private float _radius = 0.5f;
-
-        public Vector3 center { get => _center; set { _center = value; EngineHost.Changed(); } }
-        public float radius { get => _radius; set { _radius = value; EngineHost.Changed(); } }
-
-        internal override void LocalBox(out Vector3 center, out Vector3 size)
-        {
-            center = _center;
-            size = Vector3.one * (2 * _radius);
-        }
-    }
-
     public class Rigidbody : Component
     {
         public float mass { get; set; } = 1;
         public bool freezeRotation { get; set; }
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
         public Vector3 velocity { get; set; }
-
-        public Vector3 position
-        {
-            get => transform.position;
-            set => transform.position = value;
-        }
 
         public void MovePosition(Vector3 position) => transform.position = position;
     }
@@ -132,8 +110,6 @@ namespace UnityEngine
 
         public Collider collider { get; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public struct RaycastHit
@@ -142,7 +118,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics

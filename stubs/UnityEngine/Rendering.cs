@@ -95,7 +95,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
         private readonly Dictionary<string, float[]> _floatArrays = new Dictionary<string, float[]>();
 
         public Material(Shader shader)
@@ -111,7 +110,6 @@ namespace UnityEngine
             mainTexture = source.mainTexture;
             renderQueue = source.renderQueue;
             _colors = new Dictionary<string, Color>(source._colors);
-            _floats = new Dictionary<string, float>(source._floats);
             foreach (var pair in source._floatArrays)
             {
                 _floatArrays[pair.Key] = (float[])pair.Value.Clone();
@@ -132,8 +130,6 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => _colors[name] = value;
         public Color GetColor(string name) => _colors.TryGetValue(name, out var value) ? value : default;
-        public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out var value) ? value : 0;
         public void SetFloatArray(string name, float[] values) => _floatArrays[name] = (float[])values.Clone();
         public float[] GetFloatArray(string name) => _floatArrays.TryGetValue(name, out var values) ? (float[])values.Clone() : null;
     }
@@ -174,9 +170,6 @@ namespace UnityEngine
         }
 
         public float fieldOfView { get; set; } = 60;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000;
-        public int cullingMask { get; set; } = -1;
         public float aspect => (float)Screen.width / Screen.height;
 
         public static Camera main
@@ -224,7 +217,6 @@ namespace UnityEngine
         }
 
         public void SetInteger(int id, int value) => _integers[id] = value;
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public int GetInteger(int id) => _integers.TryGetValue(id, out var value) ? value : 0;
         public int GetInteger(string name) => GetInteger(StringToHash(name));
     }
@@ -236,8 +228,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1;
-        public bool loop { get; set; }
         [field: NonSerialized] public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = true;
@@ -251,8 +241,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         private float _duration = 5;
-        [NonSerialized] private bool _isPlaying;
-        [NonSerialized] private int _particleCount;
 
         public struct MainModule
         {
@@ -277,13 +265,18 @@ namespace UnityEngine
         }
 
         public MainModule main => new MainModule(this);
-        public bool isPlaying => _isPlaying;
-        public int particleCount => _particleCount;
 
-        public void Play() => _isPlaying = true;
-        public void Stop() => _isPlaying = false;
-        public void Emit(int count) => _particleCount += count;
-        public void Emit(EmitParams emitParams, int count) => _particleCount += count;
+        public void Play()
+        {
+        }
+
+        public void Stop()
+        {
+        }
+
+        public void Emit(EmitParams emitParams, int count)
+        {
+        }
     }
 
     public static class RenderSettings

@@ -117,25 +117,9 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public Transform root
-        {
-            get
-            {
-                var t = this;
-                while (t._parent != null)
-                {
-                    t = t._parent;
-                }
-
-                return t;
-            }
-        }
-
         public int childCount => _children.Count;
 
         public Transform GetChild(int index) => _children[index];
-
-        public int GetSiblingIndex() => _parent == null ? EngineHost.RootIndex(_gameObject) : _parent._children.IndexOf(this);
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -227,10 +211,6 @@ namespace UnityEngine
             point = Quaternion.Inverse(_localRotation) * (point - _localPosition);
             return new Vector3(Divide(point.x, _localScale.x), Divide(point.y, _localScale.y), Divide(point.z, _localScale.z));
         }
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
 

@@ -36,39 +36,16 @@ namespace UnityEngine.UI
 
     public class Button : Behaviour
     {
-        public bool interactable { get; set; } = true;
     }
 
     public class Slider : Behaviour
     {
         private float _value;
-        private float _minValue;
-        private float _maxValue = 1;
-
-        public float minValue
-        {
-            get => _minValue;
-            set
-            {
-                _minValue = value;
-                this.value = _value;
-            }
-        }
-
-        public float maxValue
-        {
-            get => _maxValue;
-            set
-            {
-                _maxValue = value;
-                this.value = _value;
-            }
-        }
 
         public float value
         {
             get => _value;
-            set => _value = Mathf.Clamp(value, _minValue, _maxValue);
+            set => _value = Mathf.Clamp01(value);
         }
     }
 
