@@ -160,7 +160,7 @@ namespace HideSeek.Example
             var level = gameManager.CurLevelCtrl;
             var data = DataManager.Instance.PlayerData;
             output.AppendLine("Level " + (data.Level + 1) + " (LevelCfg " + level.Id + "), " + gameManager.LevelType + ", " +
-                              level.GameState);
+                              level.GameState + ", centre " + level.transform.position);
             foreach (var role in level.GetComponentsInChildren<RoleController>())
             {
                 output.AppendLine("  " + role.name + " '" + role.RoleName + "' " + role.RolePlayType + " " + role.RolePlayState +

@@ -65,8 +65,8 @@ namespace HideSeek.Example
             bgController.InitPoint = new List<Transform>();
             for (var i = 0; i < 3; i++)
             {
-                bgController.InitPoint.Add(Child(bgObj.transform, "InitPoint" + i, new Vector3(-40 + 40 * i, 0, 40)).transform);
-                Child(bgObj.transform, "Ground" + i, new Vector3(-40 + 40 * i, -1, 0)).AddComponent<MeshRenderer>();
+                bgController.InitPoint.Add(Child(bgObj.transform, "InitPoint" + i, new Vector3(80 * i, 0, 0)).transform);
+                Child(bgObj.transform, "Ground" + i, new Vector3(80 * i, -1, 0)).AddComponent<MeshRenderer>();
             }
             gameManager.BgController = bgController;
 

@@ -82,7 +82,7 @@ namespace HideSeek
             }
 
             var levelPfb = Resources.Load<GameObject>("HideSeek/Levels/" + levelCfg.Name);
-            CurLevelCtrl = Instantiate(levelPfb).GetComponent<LevelController>();
+            CurLevelCtrl = Instantiate(levelPfb, BgController.GetPointPosition(), Quaternion.identity).GetComponent<LevelController>();
             CurLevelCtrl.InitLevel(levelCfg);
             UIManager.Instance.ShowStartScreen();
         }

@@ -115,19 +115,44 @@ namespace HideSeek.Tests
         }
 
         [Fact]
-        public void LevelBackground_TakesEachLevelsMaterial_PointsHandedOutInTurn()
+        public void LevelBackground_TakesEachLevelsMaterial_LevelsStandAtItsPointsInTurn()
         {
             Start(setup: () => Data.Level = 3);
             var bg = GameManager.Instance.BgController;
             var renderers = bg.GetComponentsInChildren<MeshRenderer>();
             Assert.All(renderers, r => Assert.Equal("BG1", r.sharedMaterial.name));
+            Assert.Equal(bg.InitPoint[0].position, Level.transform.position);
 
             UI.resultPanel.NextLevelBtn();
             Assert.Equal(LevelType.Boss, GameManager.Instance.LevelType);
             Assert.All(renderers, r => Assert.Equal("BG2", r.sharedMaterial.name));
+            Assert.Equal(bg.InitPoint[1].position, Level.transform.position);
 
-            var points = Enumerable.Range(0, 4).Select(_ => bg.GetPointPosition()).ToArray();
-            Assert.Equal(bg.InitPoint.Select(p => p.position).Append(bg.InitPoint[0].position), points);
+            UI.resultPanel.PlayAgainBtn();
+            Assert.Equal(bg.InitPoint[2].position, Level.transform.position);
+            UI.resultPanel.PlayAgainBtn();
+            Assert.Equal(bg.InitPoint[0].position, Level.transform.position);
+        }
+
+        [Fact]
+        public void PlayAgain_BuildsTheLevelAtTheNextPoint_WhereTheRoundPlays()
+        {
+            StartRound(() => Tuning.LevelTime = 10);
+            UI.resultPanel.PlayAgainBtn();
+            Run(1);
+            var centre = Level.transform.position;
+            Assert.Equal(GameManager.Instance.BgController.InitPoint[1].position, centre);
+            Assert.Equal(centre + new Vector3(0, 0, -12), Player.transform.position);
+
+            Play();
+            Walk(1, 0, 1);
+            Assert.Equal((2 * Tuning.GoldCoin).ToString(), UI.goldLab.text);
+            Run(6);
+            Assert.All(AIs(RolePlayType.People), ai =>
+            {
+                var offset = ai.transform.position - centre;
+                Assert.True(Mathf.Abs(offset.x) < 30 && Mathf.Abs(offset.z) < 30, ai.name + " at " + ai.transform.position);
+            });
         }
     }
 }

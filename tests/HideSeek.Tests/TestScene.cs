@@ -112,10 +112,10 @@ namespace HideSeek.Tests
 
         protected static void Place(Component role, float x, float z, float? lookX = null, float? lookZ = null)
         {
-            role.transform.position = new Vector3(x, 0, z);
+            role.transform.position = Level.transform.position + new Vector3(x, 0, z);
             if (lookX != null)
             {
-                role.transform.LookAt(new Vector3(lookX.Value, 0, lookZ.Value));
+                role.transform.LookAt(Level.transform.position + new Vector3(lookX.Value, 0, lookZ.Value));
             }
         }
 
