@@ -115,7 +115,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
     }
@@ -323,11 +322,10 @@ namespace UnityEngine
             Math.Abs(Vector3.Dot(box.AxisZ, axis)) * box.Half.z;
 
         // Entry distance of the ray into the box, or -1 (a miss, or the origin is inside).
-        private static float Enter(ref Box box, Vector3 origin, Vector3 direction, out Vector3 normal)
+        private static float Enter(ref Box box, Vector3 origin, Vector3 direction)
         {
             var p = origin - box.Center;
             float near = float.NegativeInfinity, far = float.PositiveInfinity;
-            normal = Vector3.zero;
             var inside = true;
             for (var i = 0; i < 3; i++)
             {
@@ -348,19 +346,12 @@ namespace UnityEngine
 
                 var t1 = (-half - e) / f;
                 var t2 = (half - e) / f;
-                var sign = -1f;
                 if (t1 > t2)
                 {
                     (t1, t2) = (t2, t1);
-                    sign = 1;
                 }
 
-                if (t1 > near)
-                {
-                    near = t1;
-                    normal = axis * sign;
-                }
-
+                near = Math.Max(near, t1);
                 far = Math.Min(far, t2);
                 if (near > far)
                 {
@@ -397,13 +388,13 @@ namespace UnityEngine
                     continue;
                 }
 
-                var distance = Enter(ref box, ray.origin, direction, out var normal);
+                var distance = Enter(ref box, ray.origin, direction);
                 if (distance < 0 || distance > maxDistance)
                 {
                     continue;
                 }
 
-                var hit = new RaycastHit { point = ray.GetPoint(distance), normal = normal, distance = distance, collider = box.Collider };
+                var hit = new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = box.Collider };
                 if (count == 0 || distance < nearest.distance)
                 {
                     nearest = hit;
