@@ -329,6 +329,7 @@ namespace HideSeek
             targetPos = AstarPath.active.GetNearest(targetPos).node.position;
             if (targetPos != Vector3.zero)
             {
+                _path = null;
                 _seeker.StartPath(transform.position, targetPos, OnPathComplete);
             }
         }
@@ -433,11 +434,15 @@ namespace HideSeek
                 // roles idle until resetHideTime, then pick a new spot.
                 if (RolePlayType != RolePlayType.People && (RolePlayState == RolePlayState.Search || RolePlayState == RolePlayState.Warning))
                 {
-                    if (_itemEvents.Count>0)
+                    // No path while the next one is pending.
+                    if (_path != null)
                     {
-                        _itemEvents.RemoveAt(0);
+                        if (_itemEvents.Count>0)
+                        {
+                            _itemEvents.RemoveAt(0);
+                        }
+                        FindNextEventPosition();
                     }
-                    FindNextEventPosition();
                 }
                 else
                 {

@@ -69,7 +69,7 @@ namespace HideSeek
                         _interval++;
                     }
                 }
-                else
+                else if (_reTime <= _duration)
                 {
                     _audioSource.Stop();
                 }

@@ -401,14 +401,14 @@ namespace HideSeek
             {
                 return;
             }
-            // While the captive's rescue cooldown is above zero the cage stays shut.
-            if (lockPeople.RescuedCoolTime > 0)
-            {
-                return;
-            }
             if (!lockPeople)
             {
                 Destroy(gameObject);
+                return;
+            }
+            // While the captive's rescue cooldown is above zero the cage stays shut.
+            if (lockPeople.RescuedCoolTime > 0)
+            {
                 return;
             }
             if (roleController.RoleBaseType == RoleBaseType.Player)

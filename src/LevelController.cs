@@ -117,7 +117,7 @@ namespace HideSeek
 
         /// <summary>
         /// Returns false, leaving the level half built, when PeopleObjs is missing or empty, or
-        /// when Order &gt; 0 and no background config is found.
+        /// when no background config is found.
         /// </summary>
         private bool InitLevel()
         {
@@ -306,15 +306,15 @@ namespace HideSeek
 
             // 取场景资源
             var cfg = GameManager.Instance.GetRandomLevelBGCfg(IsBossLevel ? -1 : 0);
+            if (cfg == null)
+            {
+                isInit = false;
+                return isInit;
+            }
+
             // Levels with Order 0 or below keep their built-in wall, floor and door materials.
             if (_levelCfg.Order > 0)
             {
-                if (cfg == null)
-                {
-                    isInit = false;
-                    return isInit;
-                }
-
                 #region 获取本关的墙和地面材质
 
                 // 墙壁材质
@@ -406,7 +406,6 @@ namespace HideSeek
             }
 
 
-            // cfg is used here even when Order is 0 or below, where it was never checked for null.
             var m = PrefabsManager.Instance.GetLevelBGMaterial(cfg.LevelM);
             // 创造背景地基
             var foundationTf = PrefabsManager.Instance.CreateLevelFoundation(_levelCfg.Foundation);
@@ -540,15 +539,16 @@ namespace HideSeek
             }
 
 
-            // seekerNum may already be zero here, meaning no random seekers are added. Only AIs
-            // still Undefine are assigned, so seekers picked earlier are skipped.
-            var rands = MarkTools.RandomCountNumber(aiControllers.Count, seekerNum);
+            // seekerNum may already be zero here, meaning no random seekers are added. The random
+            // picks are among the AIs still Undefine, so seekers picked earlier are skipped.
+            var undefines = aiControllers.FindAll(ai => ai.RolePlayType == RolePlayType.Undefine);
+            var rands = MarkTools.RandomCountNumber(undefines.Count, seekerNum);
             var names = DataManager.Instance.GetNameArrayByNum(aiControllers.Count);
             for (var i = 0; i < aiControllers.Count; i++)
             {
                 if (aiControllers[i].RolePlayType == RolePlayType.Undefine)
                 {
-                    if (rands.Contains(i))
+                    if (rands.Contains(undefines.IndexOf(aiControllers[i])))
                     {
                         seekers.Add(aiControllers[i]);
                         aiControllers[i].Init(RolePlayType.Seeker);

@@ -50,6 +50,7 @@ namespace HideSeek
             // The animator is cleared before the new model is built, so a missing pet config
             // leaves UpdateAnimState with nothing to drive.
             _animator = null;
+            _petAnimState = PetAnimState.None;
             if (petCfg != null)
             {
                 var petGo = Instantiate(petCfg.PetPfb, _transform);

@@ -339,7 +339,7 @@ namespace HideSeek
                     otherCorner = (Vector3) AstarPath.active.GetNearest(otherCorner, constraint).node.position;
                     // Only accepted if a wall lies between the point and the scan origin, which
                     // means it is hidden from view.
-                    if (Physics.Raycast(otherCorner, scanPoint - otherCorner, 999, 1 << (int)Layer.Wall))
+                    if (Physics.Raycast(otherCorner, scanPoint - otherCorner, Vector3.Distance(otherCorner, scanPoint), 1 << (int)Layer.Wall))
                     {
                         return otherCorner;
                     }

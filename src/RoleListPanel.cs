@@ -57,8 +57,8 @@ namespace HideSeek
             var group = itemGroup.GetComponent<GridLayoutGroup>();
             // Rows are (count+2)/3 multiplied by cell height plus spacing. With 7 items, cells of
             // 300 and spacing of 20, the height is 3 × 320 = 960.
-            var childHeight = (count + horNum - 1) / (float)horNum * group.cellSize.y;
-            childHeight += (count + horNum - 1) / (float)horNum * group.spacing.y;
+            var childHeight = (count + horNum - 1) / horNum * group.cellSize.y;
+            childHeight += (count + horNum - 1) / horNum * group.spacing.y;
             itemGroup.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, childHeight);
         }
 

@@ -16,13 +16,13 @@ namespace HideSeek
 
         public override void Show()
         {
-            base.Show();
             if (gameObject.activeSelf == false)
             {
                 PanelRect.localScale = new Vector3(0.1f, 0.1f, 0.1f);
                 PanelRect.DOScale(Vector3.one, 1f);
                 PanelRect.DOLocalRotate(new Vector3(0, 360 * 5, 0), 1, RotateMode.FastBeyond360).SetEase(Ease.Linear);
             }
+            base.Show();
         }
 
         public void ShowAward(int skinId)

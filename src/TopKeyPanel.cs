@@ -23,6 +23,7 @@ namespace HideSeek
         public override void Show()
         {
             base.Show();
+            _rect.DOKill();
             var anchoredPosition = _rect.anchoredPosition;
             // Show always resets y to 0, so an earlier slide-out cannot leave the strip off
             // screen.

@@ -30,6 +30,9 @@ namespace HideSeek
         public void Show(LevelDataResultEntity levelDataResultEntity)
         {
             base.Show();
+            // The ad reward pays rescued gold plus collected coins once more.
+            doubleGold = levelDataResultEntity.RescuedGold + levelDataResultEntity.CollectNum;
+            doubleLab.text = doubleGold.ToString();
             if (levelDataResultEntity.IsSeeker)
             {
                 peoplePanel.SetActive(false);
@@ -40,9 +43,6 @@ namespace HideSeek
                 rescuedNumLab.text = levelDataResultEntity.RescuedNum.ToString();
                 rescuedGoldLab.text = levelDataResultEntity.RescuedGold.ToString();
                 collectNumLab.text = levelDataResultEntity.CollectNum.ToString();
-                // The ad reward pays rescued gold plus collected coins once more.
-                doubleGold = levelDataResultEntity.RescuedGold + levelDataResultEntity.CollectNum;
-                doubleLab.text = doubleGold.ToString();
             }
 
             doubleBtn.SetActive(true);

@@ -33,6 +33,11 @@ namespace DG.Tweening
         private float _elapsed;
         private TweenCallback _onComplete;
 
+        internal UnityEngine.Object Target
+        {
+            get { return _target; }
+        }
+
         internal Tweener(UnityEngine.Object target, float duration, Func<Action<float>> begin)
         {
             _target = target;
@@ -134,11 +139,16 @@ namespace DG.Tweening
             _tweens.Add(tween);
         }
 
+        internal static int Kill(UnityEngine.Object target)
+        {
+            return _tweens.RemoveAll(tween => tween.Target == target);
+        }
+
         internal static void Update(float deltaTime)
         {
             foreach (var tween in _tweens.ToArray())
             {
-                if (tween.Update(deltaTime))
+                if (_tweens.Contains(tween) && tween.Update(deltaTime))
                 {
                     _tweens.Remove(tween);
                 }
@@ -156,6 +166,14 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
+        /// <summary>
+        /// Stops the target's tweens where they are; their OnComplete does not run.
+        /// </summary>
+        public static int DOKill(this Component target)
+        {
+            return DOTween.Kill(target);
+        }
+
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
         {
             return new Tweener(target, duration, () =>

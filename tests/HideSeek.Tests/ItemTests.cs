@@ -34,6 +34,11 @@ namespace HideSeek.Tests
         public void ThroughKeyAndGold_TakeEffect_AlertSeekers_AndUsedItemsShapeNextLevel()
         {
             StartHiderRound();
+            foreach (var hider in AIs(RolePlayType.People))
+            {
+                hider.enabled = false;
+            }
+
             Walk(-1, 0, 1);
 
             Assert.True(Physics.GetIgnoreLayerCollision((int)Layer.Player, (int)Layer.Wall));
@@ -118,7 +123,7 @@ namespace HideSeek.Tests
             Place(Player, spot.x, spot.z - 3);
             Walk(1, 0, 1);
 
-            Assert.NotNull(Player.GetComponentInChildren<FootPrint>());
+            Assert.True(Player.GetComponentInChildren<FootPrint>().GetComponent<AudioSource>().isPlaying);
             var prints = _events.Where(e => e.EventType == ItemEventType.FootPrint).ToList();
             Assert.True(prints.Count >= 2);
             Assert.All(prints, e => Assert.Equal(prints[0].Id, e.Id));

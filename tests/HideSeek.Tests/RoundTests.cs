@@ -32,6 +32,9 @@ namespace HideSeek.Tests
             Assert.Equal(bg.LevelM, Level.transform.Find("Foundation1").GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
             Assert.True(RenderSettings.fogColor == new Color(0x9F / 255f, 0xC8 / 255f, 0xE8 / 255f));
             Assert.Equal("Skin0", Player.GetComponentInChildren<SkinnedMeshRenderer>().sharedMaterial.name);
+
+            Start(setup: () => Tuning.LevelBGCfgs.RemoveAll(c => c.Type == 0));
+            Assert.Contains("Error: 关卡初始化失败", Log);
         }
 
         [Fact]
@@ -41,6 +44,12 @@ namespace HideSeek.Tests
             UI.HideBtn();
             Run(2);
             var seeker = Level.GetAISeeker();
+            var seekerAt = seeker.transform.position;
+            for (var i = 0; i < 20; i++)
+            {
+                var spot = RoleController.GetFieldOfViewWallBackPostion(seekerAt);
+                Assert.True(spot == Vector3.zero || Physics.Raycast(spot, seekerAt - spot, Vector3.Distance(spot, seekerAt), 1 << (int)Layer.Wall));
+            }
 
             Assert.Equal(LevelGameState.Prepare, Level.GameState);
             Assert.Equal("8", UI.countDownLab.text);
@@ -84,6 +93,9 @@ namespace HideSeek.Tests
             Assert.Equal(hiders.Select(h => h.RoleName).OrderBy(n => n), listed.OrderBy(n => n));
             Assert.Equal(3 * Tuning.CaughtGold, Data.Gold);
             Assert.Equal((3 * Tuning.CaughtGold).ToString(), UI.goldLab.text);
+
+            UI.resultPanel.winPanel.DoubleGoldBtn();
+            Assert.Equal(6 * Tuning.CaughtGold, Data.Gold);
         }
 
         [Fact]

@@ -66,6 +66,7 @@ namespace HideSeek.Tests
         [InlineData(0, true, 1, null, RolePlayType.Seeker, 0, 3, "0/3")]
         [InlineData(0, false, 2, null, RolePlayType.People, 2, 1, "0/2")]
         [InlineData(0, false, 1, "AI3", RolePlayType.People, 1, 2, "0/3")]
+        [InlineData(0, false, 2, "AI2", RolePlayType.People, 2, 1, "0/2")]
         [InlineData(4, false, 1, null, RolePlayType.People, 0, 2, "0/3")]
         [InlineData(4, true, 1, null, RolePlayType.Seeker, 0, 2, "0/2")]
         public void RoleAssignment_BossThenPlayerThenNamedSeekerThenRandom_RestHide(int level, bool seek, int seekerNum,

@@ -313,11 +313,11 @@ namespace HideSeek.Tests
         public void Markers_NameLabelsFollowHeads_AlertedSeekerWarns_OffScreenSeekerSign()
         {
             Start(setup: () => Tuning.PrepareTime = 1);
+            Place(Player, 0, -5);
             Play();
             var seeker = Level.GetAISeeker();
             var arrow = UI.SeekerSigns[0].GetComponentInChildren<Image>();
             Place(seeker, 0, 0, 0, 10);
-            Place(Player, 0, -5);
             Run(1);
             Assert.False(arrow.enabled);
 
