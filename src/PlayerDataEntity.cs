@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening.Core.Easing;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace HideSeek
 {

@@ -369,14 +369,6 @@ namespace UnityEngine
     }
 }
 
-namespace UnityEngine.Serialization
-{
-    // Nothing uses it; it holds the namespace that the game's usings name.
-    public sealed class FormerlySerializedAsAttribute : Attribute
-    {
-    }
-}
-
 namespace UnityEngine.U2D
 {
     public class SpriteAtlas : Object
