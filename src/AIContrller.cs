@@ -357,8 +357,7 @@ namespace HideSeek
             {
                 if (RolePlayState == RolePlayState.Warning && _warnSignRect.gameObject.activeSelf)
                 {
-                    Vector3 tRole = transform.position;
-                    Vector2 v2 = RectTransformUtility.WorldToScreenPoint(UnityEngine.Camera.main, tRole);
+                    Vector2 v2 = RectTransformUtility.WorldToScreenPoint(Camera.main, transform.position);
                     // Keeps the warning sign 10 px right of and 40 px above the role on screen.
                     v2.x += 10;
                     v2.y += 40;
@@ -483,8 +482,7 @@ namespace HideSeek
                 if (state == RolePlayState.Warning)
                 {
                     _warnSignRect.gameObject.SetActive(true);
-                    Vector3 tRole = _transform.position;
-                    Vector2 v2 = RectTransformUtility.WorldToScreenPoint(UnityEngine.Camera.main, tRole);
+                    Vector2 v2 = RectTransformUtility.WorldToScreenPoint(Camera.main, _transform.position);
                     v2.y += 40;
                     _warnSignRect.position = v2;
                 }
@@ -541,8 +539,7 @@ namespace HideSeek
         
         private void SearchAround()
         {
-            Transform target = null;
-            target = levelController.GetTargetRoundPeopleByDis(_transform.position,DataManager.Instance.ObserveSenseDis);
+            Transform target = levelController.GetTargetRoundPeopleByDis(_transform.position,DataManager.Instance.ObserveSenseDis);
             if (target)
             {
                 // Routes the target through ItemEvent as a Warn, so the AISeekerSenseDis limit and

@@ -47,10 +47,9 @@ namespace HideSeek
                     // Alternates left and right feet: with Gap 0.3 prints fall 0.3 units to each
                     // side of the path.
                     Dir = -Dir;
-                    Vector3 newP = emitPosition + emitWriteOff;
                     ParticleSystem.EmitParams emitArgs = new ParticleSystem.EmitParams()
                     {
-                        position = newP,
+                        position = emitPosition + emitWriteOff,
                         rotation = _transform.rotation.eulerAngles.y,
                     };
                     _footParticle.Emit(emitArgs, 1);

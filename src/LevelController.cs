@@ -425,7 +425,7 @@ namespace HideSeek
             GameManager.Instance.BgController.Init(m);
 
             // 雾
-            var fogColor = new Color();
+            Color fogColor;
             // If parsing fails, fogColor is set to the default value.
             ColorUtility.TryParseHtmlString("#" + cfg.FogColor, out fogColor);
             RenderSettings.fogColor = fogColor;

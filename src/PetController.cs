@@ -65,8 +65,7 @@ namespace HideSeek
             _playerTrans = playerTrans;
             // Places the pet half a unit to the player's right and one unit behind, in the
             // player's local space, then turns it to face the player.
-            Vector3 transform1 = _playerTrans.TransformPoint(new Vector3(.5f, 0, -1));
-            _transform.position = transform1;
+            _transform.position = _playerTrans.TransformPoint(new Vector3(.5f, 0, -1));
             _transform.LookAt(_playerTrans);
         }
 

@@ -336,7 +336,7 @@ namespace HideSeek
                     constraint.walkable = true;
                     // Snaps the target to the nearest walkable graph node, so an agent can reach
                     // it.
-                    otherCorner = (Vector3) AstarPath.active.GetNearest(otherCorner, constraint).node.position;
+                    otherCorner = AstarPath.active.GetNearest(otherCorner, constraint).node.position;
                     // Only accepted if a wall lies between the point and the scan origin, which
                     // means it is hidden from view.
                     if (Physics.Raycast(otherCorner, scanPoint - otherCorner, Vector3.Distance(otherCorner, scanPoint), 1 << (int)Layer.Wall))
