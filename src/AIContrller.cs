@@ -177,7 +177,7 @@ namespace HideSeek
                 return;
             }
 
-            bool Warn = false;
+            bool isWarn = false;
             if (itemEventStruct.EventType == ItemEventType.FootPrint)
             {
                 if (_itemEvents.Count > 0)
@@ -202,7 +202,7 @@ namespace HideSeek
                 }
                 else
                 {
-                    Warn = true;
+                    isWarn = true;
                 }
 
             }
@@ -213,7 +213,7 @@ namespace HideSeek
                     if (itemEventStruct.EventType == ItemEventType.Warn)
                     {
                         _itemEvents.Clear();
-                        Warn = true;
+                        isWarn = true;
                     }
                     
                 }
@@ -227,7 +227,7 @@ namespace HideSeek
             }
             
             _itemEvents.Add(itemEventStruct);
-            FindNextEventPosition(Warn);
+            FindNextEventPosition(isWarn);
         }
 
         public void ResetWay(bool isWait = true)
@@ -243,27 +243,27 @@ namespace HideSeek
                 // The integer Range gives -20..19. Pushing it away from zero gives -25..-6 or
                 // 5..24 per axis. For example, -3 becomes -8 and 0 becomes 5. The target is
                 // therefore at least 5 units from the level centre on each axis.
-                int positiveX = UnityEngine.Random.Range(-20, 20);
-                if (positiveX<0)
+                int offsetX = UnityEngine.Random.Range(-20, 20);
+                if (offsetX<0)
                 {
-                    positiveX -= 5;
+                    offsetX -= 5;
                 }
                 else
                 {
-                    positiveX += 5;
+                    offsetX += 5;
                 }
-                int positiveZ = UnityEngine.Random.Range(-20, 20);
-                if (positiveZ<0)
+                int offsetZ = UnityEngine.Random.Range(-20, 20);
+                if (offsetZ<0)
                 {
-                    positiveZ -= 5;
+                    offsetZ -= 5;
                 }
                 else
                 {
-                    positiveZ += 5;
+                    offsetZ += 5;
                 }
 
                 targetPos.y = _transform.position.y;
-                targetPos += new Vector3(positiveX, 0,positiveZ);
+                targetPos += new Vector3(offsetX, 0,offsetZ);
                 targetPos = AstarPath.active.GetNearest(targetPos, NNConstraint.Default).node.position;
             }
 
@@ -357,11 +357,11 @@ namespace HideSeek
             {
                 if (RolePlayState == RolePlayState.Warning && _warnSignRect.gameObject.activeSelf)
                 {
-                    Vector2 v2 = RectTransformUtility.WorldToScreenPoint(Camera.main, transform.position);
+                    Vector2 screenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, transform.position);
                     // Keeps the warning sign 10 px right of and 40 px above the role on screen.
-                    v2.x += 10;
-                    v2.y += 40;
-                    _warnSignRect.position = v2;
+                    screenPos.x += 10;
+                    screenPos.y += 40;
+                    _warnSignRect.position = screenPos;
                     
                 }
                 // Scans for nearby people every 5 seconds. Because _searchTime starts at 0, the
@@ -482,9 +482,9 @@ namespace HideSeek
                 if (state == RolePlayState.Warning)
                 {
                     _warnSignRect.gameObject.SetActive(true);
-                    Vector2 v2 = RectTransformUtility.WorldToScreenPoint(Camera.main, _transform.position);
-                    v2.y += 40;
-                    _warnSignRect.position = v2;
+                    Vector2 screenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, _transform.position);
+                    screenPos.y += 40;
+                    _warnSignRect.position = screenPos;
                 }
                 else
                 {

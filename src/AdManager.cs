@@ -41,12 +41,12 @@ namespace HideSeek
         /// <summary>
         /// 展示视频
         /// </summary>
-        /// <param name="_callback"></param>
-        public void ShowVideo(Action _callback)
+        /// <param name="callback"></param>
+        public void ShowVideo(Action callback)
         {
             if (!GameManager.Instance.ShowAd)
             {
-                _callback();
+                callback();
             }
         }
     }

@@ -43,13 +43,13 @@ namespace HideSeek
                 if (_reTime > _duration && Vector3.Distance(_lastEmit, transform.position) > Delta)
                 {
                     Vector3 emitPosition = _transform.position;
-                    Vector3 emitWriteOff = _transform.right * Gap * Dir;
+                    Vector3 emitOffset = _transform.right * Gap * Dir;
                     // Alternates left and right feet: with Gap 0.3 prints fall 0.3 units to each
                     // side of the path.
                     Dir = -Dir;
                     ParticleSystem.EmitParams emitArgs = new ParticleSystem.EmitParams()
                     {
-                        position = emitPosition + emitWriteOff,
+                        position = emitPosition + emitOffset,
                         rotation = _transform.rotation.eulerAngles.y,
                     };
                     _footParticle.Emit(emitArgs, 1);

@@ -168,19 +168,19 @@ namespace HideSeek
 
             for (var i = 0; i < peoObjs.childCount; i++)
             {
-                RoleController rolePat;
+                RoleController role;
                 if (playerTf == peoObjs.GetChild(i) || i == randomPlayer)
                 {
                     PlayerContrller = peoObjs.GetChild(i).gameObject.AddComponent<PlayerContrller>();
                     GameManager.Instance.PlayerContrller = PlayerContrller;
                     PlayerContrller.gameObject.name = "Player";
-                    rolePat = PlayerContrller;
+                    role = PlayerContrller;
                     PlayerContrller.UpdateSkin(DataManager.Instance.PlayerData.SkinId);
                 }
                 else
                 {
                     var ai = peoObjs.GetChild(i).gameObject.AddComponent<AIContrller>();
-                    rolePat = ai;
+                    role = ai;
                     // On a boss level the first AI child becomes the boss and stays out of
                     // aiControllers, so it never gets a random role or a name below.
                     if (IsBossLevel && bossCtrl == null)
@@ -201,10 +201,10 @@ namespace HideSeek
                         aiControllers.Add(ai);
                     }
 
-                    rolePat.UpdateSkin(Random.Range(0, skinCount));
+                    role.UpdateSkin(Random.Range(0, skinCount));
                 }
 
-                rolePat.levelController = this;
+                role.levelController = this;
             }
 
             // 门
@@ -243,11 +243,11 @@ namespace HideSeek
                 // The level order is wrapped by the string length, so the pattern repeats. For
                 // example, with a 5-character string, Order 7 reads character 2. int.Parse throws
                 // if that character is not a digit.
-                var hasKeyOrder = _levelCfg.Order % keyOrderStr.Length;
-                var hasKey = int.Parse(keyOrderStr.Substring(hasKeyOrder, 1));
+                var orderIndex = _levelCfg.Order % keyOrderStr.Length;
+                var hasItem = int.Parse(keyOrderStr.Substring(orderIndex, 1));
                 // At most one key per level, and only while the stored level item info does not
                 // already contain Key.
-                if (!levelItemInfo.Contains((int)ItemType.Key) && hasKey == 1)
+                if (!levelItemInfo.Contains((int)ItemType.Key) && hasItem == 1)
                     keyNum = 1;
 
                 if (GameManager.Instance.IsDebug)
@@ -256,9 +256,9 @@ namespace HideSeek
 
                 // 创造其他道具站位
                 var specialItemOrderStr = DataManager.Instance.SpecialItemOrder;
-                hasKeyOrder = _levelCfg.Order % specialItemOrderStr.Length;
-                hasKey = int.Parse(specialItemOrderStr.Substring(hasKeyOrder, 1));
-                if (hasKey == 1)
+                orderIndex = _levelCfg.Order % specialItemOrderStr.Length;
+                hasItem = int.Parse(specialItemOrderStr.Substring(orderIndex, 1));
+                if (hasItem == 1)
                 {
                     var itemList = new List<ItemType>();
                     if (!levelItemInfo.Contains((int)ItemType.Accelerate))
@@ -445,13 +445,13 @@ namespace HideSeek
                 return;
             }
 
-            var randomCount = new int[0];
+            var randomIndices = new int[0];
             var isInitAll = false;
             if (num != 0)
             {
                 if (num < itemObjs.childCount)
                 {
-                    randomCount = MarkTools.RandomCountNumber(itemObjs.childCount, num);
+                    randomIndices = MarkTools.RandomCountNumber(itemObjs.childCount, num);
                 }
                 else
                 {
@@ -461,7 +461,7 @@ namespace HideSeek
 
             for (var i = 0; i < itemObjs.childCount; i++)
             {
-                if (isInitAll || randomCount.Contains(i))
+                if (isInitAll || randomIndices.Contains(i))
                 {
                     var item = itemObjs.GetChild(i).GetComponent<ItemObj>();
                     if (item)

@@ -259,9 +259,9 @@ namespace HideSeek
             skinnedMesh.material = PrefabsManager.Instance.peopleHideMaterial;
             // The hide material takes the skin's color at half alpha and the skin's texture, so
             // the player looks see-through but recognisable.
-            Color explosionColor = _origiMaterial.color;
-            explosionColor.a = 0.5f;
-            skinnedMesh.material.color = explosionColor;
+            Color hideColor = _origiMaterial.color;
+            hideColor.a = 0.5f;
+            skinnedMesh.material.color = hideColor;
             skinnedMesh.material.mainTexture = _origiMaterial.mainTexture;
         }
 

@@ -38,7 +38,7 @@ namespace HideSeek
             base.Show();
             // The list is rebuilt from the configs on every Show.
             MarkTools.RemoveChild(itemGroup, false);
-            var roleBuyCfgs = DataManager.Instance.PlayerData.Skins;
+            var boughtSkins = DataManager.Instance.PlayerData.Skins;
             var seletedId = DataManager.Instance.PlayerData.SkinId;
             var count = 0;
             foreach (var peopleSkinCfg in PrefabsManager.Instance.PeopleSkinCfgs)
@@ -46,7 +46,7 @@ namespace HideSeek
                 GameObject item = Instantiate(PrefabsManager.Instance.roleItemUIPfb);
                 // Passing false keeps the prefab's local values so the grid can lay the entry out.
                 item.GetComponent<RectTransform>().SetParent(itemGroup,false);
-                var isBought = roleBuyCfgs.Contains(peopleSkinCfg.Id);
+                var isBought = boughtSkins.Contains(peopleSkinCfg.Id);
                 item.GetComponent<RoleBuyItem>().Init(isBought, peopleSkinCfg, seletedId == peopleSkinCfg.Id);
                 count++;
             }

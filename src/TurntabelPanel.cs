@@ -96,14 +96,14 @@ namespace HideSeek
             // _totalWeight. With weights 5,3,2 and rand 7, the running sums are 5 then 8, so index
             // 1 wins.
             int rand = Random.Range(1, _totalWeight + 1);
-            int temp = 0;
+            int weightSum = 0;
             // Stays 0 if no running sum reaches rand.
             int itemIndex = 0;
             List<TurnAwardCfg> turnAwardCfgs = DataManager.Instance.TurnAwardCfgs;
             for (int i = 0; i < turnAwardCfgs.Count; i++)
             {
-                temp += turnAwardCfgs[i].Weight;
-                if (temp >= rand)
+                weightSum += turnAwardCfgs[i].Weight;
+                if (weightSum >= rand)
                 {
                     itemIndex = i;
                     break;
