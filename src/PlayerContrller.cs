@@ -210,7 +210,7 @@ namespace HideSeek
 
             // Velocity is zeroed so collisions leave no drift, and only MovePosition moves the
             // body.
-            _rigidbody.velocity = new Vector3(0, 0, 0);
+            _rigidbody.velocity = Vector3.zero;
         }
 
         public override void UpdateSkin(int skinId)

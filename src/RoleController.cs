@@ -204,7 +204,7 @@ namespace HideSeek
             {
                 scanObj = Instantiate(PrefabsManager.Instance.scanPfb, transform, true);
                 scanObj.transform.localPosition = new Vector3(0, 0.1f, 0);
-                scanObj.transform.localRotation = Quaternion.Euler(0, 0, 0);
+                scanObj.transform.localRotation = Quaternion.identity;
                 scanObj.gameObject.SetActive(false);
                 scanObj.GetComponent<FieldOfView>().Init(this);
             }

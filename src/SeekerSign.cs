@@ -97,7 +97,7 @@ namespace HideSeek
             float x = to.x - v.x;
             // Subtracting 90 points the marker's up axis at the target. Only angles above 180 are
             // wrapped.
-            float angle = Mathf.Atan2((to.y - v.y), x) * 180.0f / 3.1415927f - 90;
+            float angle = Mathf.Atan2((to.y - v.y), x) * 180.0f / Mathf.PI - 90;
             float angle1 = from.eulerAngles.z;
             float rot = angle - angle1;
             if (rot > 180)
