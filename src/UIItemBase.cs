@@ -41,7 +41,7 @@ namespace HideSeek
         }
 
         /// <summary>
-        /// 게임 이벤트 처리 등록.
+        /// 注册游戏事件处理
         /// </summary>
         protected virtual void OnEnable()
         {
