@@ -243,7 +243,7 @@ namespace HideSeek
                 // The integer Range gives -20..19. Pushing it away from zero gives -25..-6 or
                 // 5..24 per axis. For example, -3 becomes -8 and 0 becomes 5. The target is
                 // therefore at least 5 units from the level centre on each axis.
-                int offsetX = UnityEngine.Random.Range(-20, 20);
+                int offsetX = Random.Range(-20, 20);
                 if (offsetX<0)
                 {
                     offsetX -= 5;
@@ -252,7 +252,7 @@ namespace HideSeek
                 {
                     offsetX += 5;
                 }
-                int offsetZ = UnityEngine.Random.Range(-20, 20);
+                int offsetZ = Random.Range(-20, 20);
                 if (offsetZ<0)
                 {
                     offsetZ -= 5;

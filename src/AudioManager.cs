@@ -30,7 +30,7 @@ namespace HideSeek
                 if (_instance == null)
                 {
                     // 判断一下对应类型的对象是否已经生成了
-                    _instance = FindObjectOfType(typeof(AudioManager)) as AudioManager;
+                    _instance = FindObjectOfType<AudioManager>();
                 }
 
                 // 判断一下对当前的对象是否生成了
@@ -68,14 +68,14 @@ namespace HideSeek
             itemAudio.transform.position = itemObj.transform.position;
             switch (itemObj.ItemType)
             {
-                case HideSeek.ItemType.Gold:
+                case ItemType.Gold:
                     itemAudio.clip = goldClip;
                     break;
-                case HideSeek.ItemType.GoldBrick:
-                case HideSeek.ItemType.Key:
+                case ItemType.GoldBrick:
+                case ItemType.Key:
                     itemAudio.clip = keyClip;
                     break;
-                case HideSeek.ItemType.Cage:
+                case ItemType.Cage:
                     itemAudio.clip = cageClip;
                     break;
             }

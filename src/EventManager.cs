@@ -98,7 +98,7 @@ namespace HideSeek
         /// even with equal numbers; payloads are boxed as object and receivers must cast.
         /// </summary>
         private static EventSender<Enum, object> sender = new EventSender<Enum, object>();
-        public static void AddListener(System.Enum eventType, Action<object> eventHandler)
+        public static void AddListener(Enum eventType, Action<object> eventHandler)
         {
             sender.AddListener(eventType, eventHandler);
         }

@@ -175,7 +175,7 @@ namespace HideSeek
             direction = Vector3.forward * horInput + Vector3.right * -verInput;
             // While the guide is showing and the camera is following something else, input is
             // ignored.
-            if ((GuideManager.IsGuide && CameraManager.Instance.TargetTrans != _transform))
+            if (GuideManager.IsGuide && CameraManager.Instance.TargetTrans != _transform)
             {
                 direction = Vector3.zero;
             }

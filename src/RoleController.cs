@@ -205,7 +205,7 @@ namespace HideSeek
                 scanObj = Instantiate(PrefabsManager.Instance.scanPfb, transform, true);
                 scanObj.transform.localPosition = new Vector3(0, 0.1f, 0);
                 scanObj.transform.localRotation = Quaternion.identity;
-                scanObj.gameObject.SetActive(false);
+                scanObj.SetActive(false);
                 scanObj.GetComponent<FieldOfView>().Init(this);
             }
         }
@@ -235,7 +235,7 @@ namespace HideSeek
             
             if (scanObj != null)
             {
-                scanObj.gameObject.SetActive(true);
+                scanObj.SetActive(true);
             }
         }
 
@@ -245,7 +245,7 @@ namespace HideSeek
             Physics.IgnoreLayerCollision((int)Layer.Player, (int)Layer.WallBoard, false);
             if (scanObj != null)
             {
-                scanObj.gameObject.SetActive(false);
+                scanObj.SetActive(false);
             }
         }
 
@@ -402,7 +402,7 @@ namespace HideSeek
                 return false;
             }
             // 不能绑定其他情况
-            if ((RolePlayState == RolePlayState.Caught || caughtCoolTime > 0))
+            if (RolePlayState == RolePlayState.Caught || caughtCoolTime > 0)
             {
                 return false;
             }

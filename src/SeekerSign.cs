@@ -60,7 +60,7 @@ namespace HideSeek
             // Does nothing on award levels or before Init sets a target.
             if (_isPlaying && GameManager.Instance.LevelType != LevelType.Award && _targetTrans)
             {
-                _img.enabled = IsInView(_targetTrans.transform.position) == false;
+                _img.enabled = IsInView(_targetTrans.position) == false;
                 Vector2 screenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, _targetTrans.position);
                 // Clamped so the marker stays fully on screen, inset by half its size.
                 _rect.position = GetClampPos(screenPos, CalRectByCanvas());
@@ -97,7 +97,7 @@ namespace HideSeek
             float x = to.x - v.x;
             // Subtracting 90 points the marker's up axis at the target. Only angles above 180 are
             // wrapped.
-            float angle = Mathf.Atan2((to.y - v.y), x) * 180.0f / Mathf.PI - 90;
+            float angle = Mathf.Atan2(to.y - v.y, x) * 180.0f / Mathf.PI - 90;
             float angle1 = from.eulerAngles.z;
             float rot = angle - angle1;
             if (rot > 180)
