@@ -138,10 +138,9 @@ namespace HideSeek
                     x = 30;
                 }
                 effectTrans.localRotation = Quaternion.Euler(new Vector3(x, 0, 0));
-                float v = Random.value;
                 // A ±359° turn over 5 seconds, looped and linear, gives a steady spin; the sign
                 // picks the direction at random.
-                effectTrans.DOLocalRotate(new Vector3(x, v > 0.5f ? 359 : -359, 0), 5, RotateMode.FastBeyond360)
+                effectTrans.DOLocalRotate(new Vector3(x, Random.value > 0.5f ? 359 : -359, 0), 5, RotateMode.FastBeyond360)
                     .SetLoops(-1).SetEase(Ease.Linear); 
             }
         }
@@ -304,11 +303,10 @@ namespace HideSeek
             {
                 _audioSource.Play();
             }
-            Vector3 target = transform.position;
             // The traveller is listed on the arrival point before it is moved, so the arrival
             // trigger's enter sees it and does nothing.
             teleportPlayers.Add(teleportTarget);
-            teleportTarget.position = target;
+            teleportTarget.position = transform.position;
 
             if (teleportTarget.GetComponent<AIContrller>())
             {

@@ -691,8 +691,7 @@ namespace HideSeek
                 LevelDataResultEntity.RescuedNum++;
 
                 // Gold is only counted when an AI is rescued; rescuing the player adds nothing.
-                var addGold = DataManager.Instance.Salvation;
-                LevelDataResultEntity.RescuedGold += addGold;
+                LevelDataResultEntity.RescuedGold += DataManager.Instance.Salvation;
                 UIManager.Instance.UpdateGoldNum();
             }
 

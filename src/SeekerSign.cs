@@ -94,12 +94,10 @@ namespace HideSeek
         Vector3 LookAt2D(Transform from, Vector3 to)
         {
             Vector3 v = from.position;
-            float x = to.x - v.x;
             // Subtracting 90 points the marker's up axis at the target. Only angles above 180 are
             // wrapped.
-            float angle = Mathf.Atan2(to.y - v.y, x) * 180.0f / Mathf.PI - 90;
-            float angle1 = from.eulerAngles.z;
-            float rot = angle - angle1;
+            float angle = Mathf.Atan2(to.y - v.y, to.x - v.x) * 180.0f / Mathf.PI - 90;
+            float rot = angle - from.eulerAngles.z;
             if (rot > 180)
             {
                 rot -= 360;

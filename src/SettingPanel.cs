@@ -29,8 +29,7 @@ namespace HideSeek
         /// </summary>
         public void ChangeAudioStateBtnEvent()
         {
-            var ap = DataManager.Instance.ChanageAudio();
-            ChangeAudioState(ap);
+            ChangeAudioState(DataManager.Instance.ChanageAudio());
         }
 
         /// <summary>
