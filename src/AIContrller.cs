@@ -83,10 +83,10 @@ namespace HideSeek
             }
         }
 
-        public override void Init(RolePlayType roleplayType)
+        public override void Init(RolePlayType rolePlayType)
         {
-            base.Init(roleplayType);
-            if (roleplayType != RolePlayType.People)
+            base.Init(rolePlayType);
+            if (rolePlayType != RolePlayType.People)
             {
                 EventUtil.AddListener(GameEventType.ItemEvent, ItemEvent);
                 // Hunters start 0.5 slower. UpdateSkin replaces this with BossSpeed for a Boos.

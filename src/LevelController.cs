@@ -326,20 +326,20 @@ namespace HideSeek
                 if (cfg.WallM != null && cfg.WallM.Split(',').Length == 3)
                 {
                     // 读取道具属性
-                    var strs = cfg.WallM.Split(',');
-                    if (strs[0] != "")
+                    var materialNames = cfg.WallM.Split(',');
+                    if (materialNames[0] != "")
                     {
-                        wallM = Resources.Load<Material>("HideSeek/Materials/build/wall/" + strs[0]);
+                        wallM = Resources.Load<Material>("HideSeek/Materials/build/wall/" + materialNames[0]);
                     }
 
-                    if (strs[1] != "")
+                    if (materialNames[1] != "")
                     {
-                        floorM = Resources.Load<Material>("HideSeek/Materials/build/floor/" + strs[1]);
+                        floorM = Resources.Load<Material>("HideSeek/Materials/build/floor/" + materialNames[1]);
                     }
 
-                    if (strs[2] != "")
+                    if (materialNames[2] != "")
                     {
-                        doorM = Resources.Load<Material>("HideSeek/Materials/build/door/" + strs[2]);
+                        doorM = Resources.Load<Material>("HideSeek/Materials/build/door/" + materialNames[2]);
                     }
                 }
 
@@ -406,7 +406,7 @@ namespace HideSeek
             }
 
 
-            var m = PrefabsManager.Instance.GetLevelBGMaterial(cfg.LevelM);
+            var bgMaterial = PrefabsManager.Instance.GetLevelBGMaterial(cfg.LevelM);
             // 创造背景地基
             var foundationTf = PrefabsManager.Instance.CreateLevelFoundation(_levelCfg.Foundation);
             if (foundationTf)
@@ -417,12 +417,12 @@ namespace HideSeek
                 var renders = foundationTf.GetComponentsInChildren<MeshRenderer>();
                 foreach (var ren in renders)
                 {
-                    ren.material = m;
+                    ren.material = bgMaterial;
                 }
             }
 
             // 背景
-            GameManager.Instance.BgController.Init(m);
+            GameManager.Instance.BgController.Init(bgMaterial);
 
             // 雾
             Color fogColor;
@@ -664,14 +664,14 @@ namespace HideSeek
         public void RoleCallHelp(Vector3 caughtPoint)
         {
             AIContrller nearest = null;
-            foreach (var aIController in aiControllers)
+            foreach (var aiController in aiControllers)
             {
-                if (aIController.RolePlayType == RolePlayType.People && aIController.RolePlayState == RolePlayState.Normal)
+                if (aiController.RolePlayType == RolePlayType.People && aiController.RolePlayState == RolePlayState.Normal)
                 {
-                    if (Vector3.Distance(aIController.transform.position, caughtPoint) <
+                    if (Vector3.Distance(aiController.transform.position, caughtPoint) <
                         DataManager.Instance.ObserveSenseDis)
                     {
-                        nearest = aIController;
+                        nearest = aiController;
                         break;
                     }
                 }

@@ -12,7 +12,7 @@ namespace HideSeek
         Vector2 fingerDownPos;
         Vector3 direction;
         float originalSpeed;
-        Material _origiMaterial;
+        Material _originalMaterial;
         GameObject accTrailingObj;
         public FloatingJoystick joystick;
         float accRemainingTime;
@@ -107,7 +107,7 @@ namespace HideSeek
                 invisibleTime -= Time.deltaTime;
                 if (invisibleTime <= 0)
                 {
-                    skinnedMesh.material = _origiMaterial;
+                    skinnedMesh.material = _originalMaterial;
                 }
             }
         }
@@ -217,7 +217,7 @@ namespace HideSeek
         {
             base.UpdateSkin(skinId);
             // The current skin material is remembered so that invisibility can be undone later.
-            _origiMaterial = skinnedMesh.material;
+            _originalMaterial = skinnedMesh.material;
         }
         
         /// <summary>
@@ -259,10 +259,10 @@ namespace HideSeek
             skinnedMesh.material = PrefabsManager.Instance.peopleHideMaterial;
             // The hide material takes the skin's color at half alpha and the skin's texture, so
             // the player looks see-through but recognisable.
-            Color hideColor = _origiMaterial.color;
+            Color hideColor = _originalMaterial.color;
             hideColor.a = 0.5f;
             skinnedMesh.material.color = hideColor;
-            skinnedMesh.material.mainTexture = _origiMaterial.mainTexture;
+            skinnedMesh.material.mainTexture = _originalMaterial.mainTexture;
         }
 
         #endregion

@@ -146,11 +146,11 @@ namespace HideSeek
             return false;
         }
 
-        public bool LookAround(Quaternion eulerAnger, float distance)
+        public bool LookAround(Quaternion rotation, float distance)
         {
-            Debug.DrawRay(transform.position, eulerAnger * transform.forward.normalized * distance, Color.red);
+            Debug.DrawRay(transform.position, rotation * transform.forward.normalized * distance, Color.red);
 
-            if (Physics.Raycast(transform.position, eulerAnger * transform.forward, out RaycastHit hit, distance))
+            if (Physics.Raycast(transform.position, rotation * transform.forward, out RaycastHit hit, distance))
             {
                 Debug.Log("看到了：" + hit.collider.gameObject.name);
                 

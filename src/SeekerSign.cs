@@ -82,12 +82,12 @@ namespace HideSeek
         Rect CalRectByCanvas()
         {
             Rect rect = Rect.zero;
-            Vector2 pivot = _rect.sizeDelta;
-            rect.xMax = Screen.width - pivot.x / 2;
-            rect.yMax = Screen.height - pivot.y / 2;
+            Vector2 size = _rect.sizeDelta;
+            rect.xMax = Screen.width - size.x / 2;
+            rect.yMax = Screen.height - size.y / 2;
             // A 100x100 marker on a 1080x1920 screen gets x from 50 to 1030 and y from 50 to 1870.
-            rect.xMin = pivot.x / 2;
-            rect.yMin = pivot.y / 2;
+            rect.xMin = size.x / 2;
+            rect.yMin = size.y / 2;
             return rect;
         }
 
