@@ -96,7 +96,7 @@ namespace HideSeek
             Vector3 v = from.position;
             // Subtracting 90 points the marker's up axis at the target. Only angles above 180 are
             // wrapped.
-            float angle = Mathf.Atan2(to.y - v.y, to.x - v.x) * 180.0f / Mathf.PI - 90;
+            float angle = Mathf.Atan2(to.y - v.y, to.x - v.x) * Mathf.Rad2Deg - 90;
             float rot = angle - from.eulerAngles.z;
             if (rot > 180)
             {
